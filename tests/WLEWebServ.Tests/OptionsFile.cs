@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Jaltavan.WLEWebServ;
@@ -39,28 +38,6 @@ sealed class OptionsFile : IDisposable
         if (m_Saved != null)
         {
             File.WriteAllText(m_FileName, m_Saved);
-        }
-    }
-
-    public static string OutputDir
-    {
-        get { return AppDomain.CurrentDomain.BaseDirectory; }
-    }
-
-    /// <summary>Runs WLEWebServ.exe under Mono as users do and returns its exit code.</summary>
-    public static int RunExe(string args, out string errors)
-    {
-        ProcessStartInfo info = new ProcessStartInfo("mono", "WLEWebServ.exe " + args);
-        info.WorkingDirectory = OutputDir;
-        info.UseShellExecute = false;
-        info.RedirectStandardError = true;
-        info.EnvironmentVariables["LD_LIBRARY_PATH"] = OutputDir;
-        info.EnvironmentVariables["MONO_IOMAP"] = "all";
-        using (Process process = Process.Start(info))
-        {
-            errors = process.StandardError.ReadToEnd();
-            process.WaitForExit();
-            return process.ExitCode;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -19,7 +20,7 @@ public class WebServerServiceTests
 
     public WebServerServiceTests()
     {
-        File.WriteAllText(Path.Combine(OptionsFile.OutputDir, "WebApp", "page.txt"), "served");
+        File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebApp", "page.txt"), "served");
     }
 
     /// <summary>The file's text from the port, or null when nothing serves it there.</summary>
