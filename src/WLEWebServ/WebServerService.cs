@@ -152,8 +152,8 @@ namespace Jaltavan.WLEWebServ
 
                 try
                 {
-                    // Start failures are swallowed and leave m_Server null, so command 128 is
-                    // ignored until the next start.
+                    // A start failure stops the service rather than leave it running with no
+                    // server.
                     m_Server = new CassiniDev.Server(m_Port, "/", webAppDir, IPAddress.Parse(m_IPAddress), null, 0, false, true);
                     m_Server.Start();
                 }
@@ -164,6 +164,8 @@ namespace Jaltavan.WLEWebServ
                         m_Server.Dispose();
                         m_Server = null;
                     }
+                    Stop();
+                    return;
                 }
 
                 //Allow every body to work with the mutex
@@ -176,9 +178,11 @@ namespace Jaltavan.WLEWebServ
                 bool result;
                 // Keeping the handle in a static field keeps the named mutex alive while this
                 // process runs.
+                serviceMutex?.Dispose();
                 serviceMutex = new Mutex(false, serverServiceCheckMutexName, out result, ms); //First instance will lock to mutex and keep it as long as server is running
 	
                 //Perform licensing check every hour
+                LicensingTimer?.Dispose();
                 LicensingTimer = new System.Timers.Timer(3600000L);
                 LicensingTimer.Elapsed += new ElapsedEventHandler(OnLicensingTimer);
                 LicensingTimer.AutoReset = true;
