@@ -81,7 +81,7 @@ namespace Jaltavan.WLEWebServ
             StringBuilder Result = new StringBuilder(1024);
 
             // Not validated here; an unparsable address makes IPAddress.Parse throw in
-            // StartingFunction, leaving no server.
+            // StartingFunction, which then stops the service.
             GetPrivateProfileString("Common", "IPAddress", "127.0.0.1", Result, 1024, FileName);
             IPAddress = Result.ToString();
 
